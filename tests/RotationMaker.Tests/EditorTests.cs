@@ -13,7 +13,7 @@ namespace RotationMaker.Tests
     public class EditorTests
     {
         /// <summary>The controls of a form, nested ones included.</summary>
-        internal static T[] All<T>(Control c) where T : Control =>
+        private static T[] All<T>(Control c) where T : Control =>
             c.Controls.Cast<Control>().SelectMany(x => All<T>(x).Concat(x is T t ? new[] { t } : new T[0])).ToArray();
 
         [Fact]
