@@ -75,16 +75,17 @@ namespace RotationMaker.Tests
         {
             const string template = "SetOverrideBindingClick(UIParent, true, \"$kcF1$\", \"ButtonF1Tumbler\")\n" +
                 "$LetterBinds$letters()\n$NumpadBinds$numpad()\nh = $ScreenHeigth$ c = $CheckCurrentSpell$\n" +
-                "function SpellSelector()\n$SpellSelector$end\n$UserCode$";
+                "function SpellSelector()\n$SpellSelector$end\n$UserCode$\nSLASH_BDD1 = '/$SLASH$';";
             string lua = RuntimeLua.Render(template, Result(), new RuntimeSettings
             {
-                KeyF1 = "CTRL-1", LetterBinds = true, ScreenHeight = 1080, CheckCurrentSpell = true, IsolateEnvironment = true,
+                KeyF1 = "CTRL-1", SlashCommand = "/bd", LetterBinds = true, ScreenHeight = 1080, CheckCurrentSpell = true, IsolateEnvironment = true,
             });
 
             Assert.StartsWith("-- BnewDps: изолированное окружение", lua);
             Assert.Contains("\"CTRL-1\", \"BnewButtonF1Tumbler\")", lua);
             Assert.Contains("\nletters()\n--numpad()\nh = 1080 c = true\n", lua);
             Assert.Contains("function SpellSelector()\n    return 133\nend", lua);
+            Assert.Contains("__G[\"SLASH_BD1\"] = '/bd';", lua);
         }
 
         [Fact]
@@ -108,6 +109,8 @@ namespace RotationMaker.Tests
             Assert.DoesNotContain("old_user_code", lua);
             Assert.Contains("__G[\"SLASH_RM21\"] = '/rm2';", lua);
             Assert.Contains("SlashCmdList[\"RM2\"]", lua);
+            Assert.Contains("SLASH_BDD1 = '/bd';", RuntimeLua.Render(OldScript, Result(), new RuntimeSettings { SlashCommand = " /bd " }));
+            Assert.Contains("SLASH_BDD1 = '/rm';", RuntimeLua.Render(OldScript, Result(), new RuntimeSettings { SlashCommand = "" }));
         }
 
         [Fact]

@@ -91,9 +91,7 @@ namespace DalviDex.Core.Generation
             string N(IFormattable v) => v.ToString(null, CultureInfo.InvariantCulture);
             string B(bool v) => v ? "true" : "false";
 
-            // A blank command falls back to "rm", and leading slashes are stripped, e.g. " /bd "
-            // gives "bd".
-            string slash = string.IsNullOrWhiteSpace(s.SlashCommand) ? "rm" : s.SlashCommand.Trim().TrimStart('/');
+            string slash = Slash(s);
             // Any corner other than TopLeft is written as "TopRight".
             string corner = PixelLayout.Parse(s.PixelCorner) == PixelCorner.TopLeft ? "TopLeft" : "TopRight";
             var keys = HotkeyMap.Keys(s.LetterBinds, s.NumpadBinds, s.UseBaseKeys).Select(k => q(k.Value));
@@ -171,6 +169,11 @@ namespace DalviDex.Core.Generation
 
         static string Inv(double d) => d.ToString(CultureInfo.InvariantCulture);
 
+        // A blank command falls back to "rm", and leading slashes are stripped, e.g. " /bd "
+        // gives "bd".
+        static string Slash(RuntimeSettings s) =>
+            string.IsNullOrWhiteSpace(s.SlashCommand) ? "rm" : s.SlashCommand.Trim().TrimStart('/');
+
         // ------------------------------------------------------------------ шаблон
         static string RenderTemplate(string t, GenerationResult r, RuntimeSettings s)
         {
@@ -183,7 +186,7 @@ namespace DalviDex.Core.Generation
             t = R(t, "kcF4", s.KeyF4); t = R(t, "kcM", s.KeyAutoMount); t = R(t, "kcF", s.KeyFindlya);
             t = R(t, "kcA", s.KeyAutoAttack); t = R(t, "kcMain", s.KeyMain); t = R(t, "kcReload", s.KeyReload);
             t = R(t, "MessageMode", s.MessageMode.ToString(CultureInfo.InvariantCulture));
-            t = R(t, "SLASH", s.SlashCommand);
+            t = R(t, "SLASH", Slash(s));
             t = R(t, "SpellSelector", r.SpellSelectorBody);
             t = R(t, "UserCode", r.UserCode);
             t = R(t, "BindingSpells", r.BindingSpellsLua);
@@ -239,7 +242,7 @@ namespace DalviDex.Core.Generation
             lua = Regex.Replace(lua, @"b_MessageMode\s*=\s*\d+;",
                 m => "b_MessageMode = " + s.MessageMode.ToString(CultureInfo.InvariantCulture) + ";");
             lua = Regex.Replace(lua, @"SLASH_BDD1\s*=\s*'[^']*';",
-                m => "SLASH_BDD1 = '/" + s.SlashCommand + "';");
+                m => "SLASH_BDD1 = '/" + Slash(s) + "';");
             lua = Regex.Replace(lua, @"local UpdateInterval\s*=\s*[\d.]+;",
                 m => "local UpdateInterval = " + Inv(s.UpdateInterval) + ";");
             // This is only matched at a line start, and it receives the same value as
