@@ -66,7 +66,7 @@ namespace DalviDex.Core.Conditions
         public static Kind Find(Type t) => All.FirstOrDefault(k => k.Type == t);
     }
 
-    static class A
+    static class ArgumentCode
     {
         /// <summary>
         /// Splitting on both characters with empty entries removed drops blank lines and the gaps

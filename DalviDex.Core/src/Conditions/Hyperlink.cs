@@ -47,8 +47,8 @@ namespace DalviDex.Core.Conditions
             // CheckType 1 selects mode 2; every other value, including out-of-range ones, selects
             // mode 1.
             int mode = CheckType == 1 ? 2 : 1;
-            return A.Max(from p in A.Lines(TotemName)
-                         select "MyGetTotemInfoByName(" + LuaText.Quote(p) + "," + mode + ")");
+            return ArgumentCode.Max(from p in ArgumentCode.Lines(TotemName)
+                                    select "MyGetTotemInfoByName(" + LuaText.Quote(p) + "," + mode + ")");
         }
     }
 
@@ -69,8 +69,8 @@ namespace DalviDex.Core.Conditions
             // Prefix+Suffix pair.
             string fn = Prefix + Suffix[Math.Max(0, Math.Min(3, Mode))];
             string u = ctx.Unit(Unit);
-            return A.Max(from p in A.Lines(Names)
-                         select fn + "(" + u + ", " + LuaText.Quote(p) + "," + CasterCheck + ")");
+            return ArgumentCode.Max(from p in ArgumentCode.Lines(Names)
+                                    select fn + "(" + u + ", " + LuaText.Quote(p) + "," + CasterCheck + ")");
         }
     }
     [ArgumentKind("Баф")]

@@ -36,7 +36,7 @@ namespace DalviDex.Core.Conditions
 
         public override string GetCode(GenContext ctx)
         {
-            string[] names = A.Lines(BuffName);
+            string[] names = ArgumentCode.Lines(BuffName);
             // With no names, a constant 0 is emitted rather than an empty expression.
             if (names.Length == 0)
             {
@@ -44,12 +44,12 @@ namespace DalviDex.Core.Conditions
             }
             string[] parts = names.Select(p => "b_getenemieswithdotscount(" + LuaText.Quote(p) + ")").ToArray();
             // Mode 1 adds the per-name counts, so two names give "(b_getenemieswithdotscount(…) +
-            // b_getenemieswithdotscount(…))". Every other Mode goes through A.Max.
+            // b_getenemieswithdotscount(…))". Every other Mode goes through ArgumentCode.Max.
             if (Mode == 1)
             {
                 return "(" + string.Join(" + ", parts) + ")";
             }
-            return A.Max(parts);
+            return ArgumentCode.Max(parts);
         }
     }
 

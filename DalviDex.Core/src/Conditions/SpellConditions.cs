@@ -167,15 +167,15 @@ namespace DalviDex.Core.Conditions
 
         public override string GetCode(GenContext ctx)
         {
-            string[] names = A.Lines(SpellNames);
+            string[] names = ArgumentCode.Lines(SpellNames);
             // No names means a single call with nil in place of a spell name.
             if (names.Length == 0)
             {
                 return One(ctx, "nil");
             }
             // Each name is wrapped in single quotes with ' escaped, so O'Neil becomes 'O\'Neil'.
-            return A.Max(from p in names
-                         select One(ctx, "'" + p.Replace("'", "\\'") + "'"));
+            return ArgumentCode.Max(from p in names
+                                    select One(ctx, "'" + p.Replace("'", "\\'") + "'"));
         }
     }
 
