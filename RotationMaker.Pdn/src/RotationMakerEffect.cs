@@ -4,7 +4,7 @@ using PaintDotNet.Effects;
 
 namespace RotationMaker.Pdn
 {
-    [PluginSupportInfo(typeof(RotationMaker.Pdn.PluginSupportInfo), DisplayName = "Rotation Maker")]
+    [PluginSupportInfo(typeof(PluginSupportInfo), DisplayName = "Rotation Maker")]
     public sealed class RotationMakerEffect : Effect
     {
         /// <summary>

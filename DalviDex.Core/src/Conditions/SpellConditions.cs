@@ -63,7 +63,7 @@ namespace DalviDex.Core.Conditions
                 // An unknown CheckType aborts code generation instead of emitting an empty
                 // expression.
                 default:
-                    throw new System.InvalidOperationException("Неизвестный тип проверки способности: " + CheckType);
+                    throw new InvalidOperationException("Неизвестный тип проверки способности: " + CheckType);
             }
         }
     }
@@ -192,7 +192,7 @@ namespace DalviDex.Core.Conditions
             string fn = CheckType == 1 ? "b_getFriendCountSpellHeal" : "b_getEnemyCountSpellDamage";
             // Invariant culture keeps the decimal point, so 2.5 prints as "2.5" and not "2,5"
             // under a Russian locale.
-            return "(" + fn + "(" + LuaText.Quote(SpellName) + ", " + System.Convert.ToString(SpellTime, CultureInfo.InvariantCulture) + "))";
+            return "(" + fn + "(" + LuaText.Quote(SpellName) + ", " + Convert.ToString(SpellTime, CultureInfo.InvariantCulture) + "))";
         }
     }
 }

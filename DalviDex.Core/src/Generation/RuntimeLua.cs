@@ -159,7 +159,7 @@ namespace DalviDex.Core.Generation
 
         public static string Render(string baseLua, GenerationResult r, RuntimeSettings s = null)
         {
-            if (baseLua == null) throw new System.ArgumentNullException(nameof(baseLua));
+            if (baseLua == null) throw new ArgumentNullException(nameof(baseLua));
             s = s ?? new RuntimeSettings();
             // Post-processing runs after either path, so both get the same corner, key and
             // isolation handling.
@@ -211,7 +211,7 @@ namespace DalviDex.Core.Generation
             // SpellSelector: ровно тело до закрывающего "end".
             var fn = new Regex(@"function SpellSelector\(\)(.*?)\nend\s*\n\s*if \(true\) then SlashCmdList", o);
             if (!fn.IsMatch(lua))
-                throw new System.InvalidOperationException(
+                throw new InvalidOperationException(
                     "В Lua рантайма не найден блок SpellSelector. Нужен Lua-код DalviDex: либо отдельный файл с ним, " +
                     "либо TellMeWhen.lua со сниппетом старого DalviDex (имя задаётся в настройках).");
             // An evaluator is used so that "$" in generated code is not read as a group reference.
@@ -227,15 +227,15 @@ namespace DalviDex.Core.Generation
 
             // The lazy match ends at the first "};".
             var bs = new Regex(@"local BindingSpells\s*=\s*\{.*?\};", o);
-            if (!bs.IsMatch(lua)) throw new System.InvalidOperationException("В Lua не найден BindingSpells.");
+            if (!bs.IsMatch(lua)) throw new InvalidOperationException("В Lua не найден BindingSpells.");
             lua = bs.Replace(lua, m => "local BindingSpells = \n{\n    " + r.BindingSpellsLua + "\n};", 1);
 
             // The closing "};" must start its own line, so a "};" inside an entry line does not
             // end the table.
             var bm = new Regex(@"local BindingMacroses\s*=\s*\{.*?\n[ \t]*\};", o);
-            if (!bm.IsMatch(lua)) throw new System.InvalidOperationException("В Lua не найден BindingMacroses.");
+            if (!bm.IsMatch(lua)) throw new InvalidOperationException("В Lua не найден BindingMacroses.");
             lua = bm.Replace(lua,
-                m => "local BindingMacroses = \n{\n" + RuntimeLua.FixedMacros + r.BindingMacrosesLua + "};",
+                m => "local BindingMacroses = \n{\n" + FixedMacros + r.BindingMacrosesLua + "};",
                 1);
 
             // Скалярные настройки шаблона.

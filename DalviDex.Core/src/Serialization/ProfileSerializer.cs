@@ -287,18 +287,18 @@ namespace DalviDex.Core.Serialization
         /// <summary>
         /// An existing file at path is overwritten.
         /// </summary>
-        public static void Save(RootNode root, string path) { System.IO.File.WriteAllText(path, ToJson(root)); }
+        public static void Save(RootNode root, string path) { File.WriteAllText(path, ToJson(root)); }
 
         /// <summary>
         /// This goes through FromJson, so LastWarnings and LastRemoved are updated.
         /// </summary>
-        public static RootNode Load(string path) { return FromJson(System.IO.File.ReadAllText(path)); }
+        public static RootNode Load(string path) { return FromJson(File.ReadAllText(path)); }
 
         /// <summary>Узел с потомками и условиями в JSON, с типами.</summary>
         public static string NodeToJson(Node node) { return JsonConvert.SerializeObject(node, typeof(Node), Settings()); }
 
         /// <summary>Узел из JSON; у контейнера восстанавливаются ссылки на родителей.</summary>
-        public static Node NodeFromJson(string json) { JsonSerializerSettings s = Settings(); Node n = (Node)JsonConvert.DeserializeObject(json, typeof(Node), s); ContainerNode c = n as ContainerNode; if (c != null) c.FixParents(); return n; }
+        public static Node NodeFromJson(string json) { Node n = (Node)JsonConvert.DeserializeObject(json, typeof(Node), Settings()); ContainerNode c = n as ContainerNode; if (c != null) c.FixParents(); return n; }
 
         /// <summary>Глубокая копия узла через сериализатор.</summary>
         public static T Clone<T>(T node) where T : Node { JsonSerializerSettings s = Settings(); T c = (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(node, typeof(Node), s), typeof(Node), s); ContainerNode cc = c as ContainerNode; if (cc != null) cc.FixParents(); return c; }
